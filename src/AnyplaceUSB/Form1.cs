@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -15,6 +16,7 @@ using System.Net.Sockets;
 using System.Net;
 using System.ServiceProcess;
 using System.Runtime.InteropServices;
+using u2ec = USB2Ethernet_1._1u.U2ECSrv;
 
 namespace AnyplaceUSB
 {
@@ -61,6 +63,7 @@ namespace AnyplaceUSB
         IntPtr HandleRemote;
 
         private UdpClient clientSocket;
+        static readonly IPAddress Broadcast = IPAddress.Parse(ConfigurationManager.AppSettings["BroadcastAddress"] ?? "255.255.255.255");
         public IPEndPoint ipEndPoint;
 
         private void UpdataTreeView(MetroListView tree)
@@ -321,7 +324,7 @@ namespace AnyplaceUSB
 
                             dev.HUBLOC30 = loc30;
                         }
-                        else if (DetectDevice[i].HUB30Location != String.Empty && DetectDevice[i].HUB30Location.Contains("port", StringComparison.OrdinalIgnoreCase))
+                        else if (DetectDevice[i].HUB30Location != String.Empty && DetectDevice[i].HUB30Location.IndexOf("port", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
                             if (DetectDevice[i].DeviceManufacturer.ToUpper().Contains("VIA"))
                             {
@@ -387,7 +390,7 @@ namespace AnyplaceUSB
 
                             dev.HUBLOC30 = loc30;
                         }
-                        else if (DetectDevice[i].HUB30Location != String.Empty && !DetectDevice[i].HUB30Location.Contains("port", StringComparison.OrdinalIgnoreCase))
+                        else if (DetectDevice[i].HUB30Location != String.Empty && DetectDevice[i].HUB30Location.IndexOf("port", StringComparison.OrdinalIgnoreCase) < 0)
                         {
                             if (DetectDevice[i].DeviceManufacturer.ToUpper().Contains("VIA"))
                             {
@@ -1908,7 +1911,7 @@ namespace AnyplaceUSB
                     try
                     {
                         IPEndPoint sendEnd = new IPEndPoint(ip.Address, 0);
-                        IPEndPoint broadcastEnd = new IPEndPoint(IPAddress.Broadcast, 3018);
+                        IPEndPoint broadcastEnd = new IPEndPoint(Broadcast, 3018);
                         clientSocket = new UdpClient(sendEnd);
                         clientSocket.BeginSend(buffer, buffer.Length, broadcastEnd, new AsyncCallback(OnSend), null);
                     }
@@ -1931,13 +1934,13 @@ namespace AnyplaceUSB
         void SendUpdate()
         {
             byte[] buffer = { 0xfa, 0x04, 0xde, 0x20 };
-            clientSocket.BeginSend(buffer, buffer.Length, IPAddress.Broadcast.ToString(), 3018, new AsyncCallback(OnSend), null);
+            clientSocket.BeginSend(buffer, buffer.Length, Broadcast.ToString(), 3018, new AsyncCallback(OnSend), null);
         }
 
         void SendCLEAR()
         {
             byte[] buffer = { 0xfa, 0x04, 0xfe, 0x20 };
-            clientSocket.BeginSend(buffer, buffer.Length, IPAddress.Broadcast.ToString(), 3018, new AsyncCallback(OnSend), null);
+            clientSocket.BeginSend(buffer, buffer.Length, Broadcast.ToString(), 3018, new AsyncCallback(OnSend), null);
         }
         
         private void timer_refreshCLI_Tick(object sender, EventArgs e)
@@ -1950,7 +1953,7 @@ namespace AnyplaceUSB
             try
             {
                 byte[] buffer = { 0xfa, 0x04, 0xfe, 0x20 };
-                clientSocket.Send(buffer, buffer.Length, IPAddress.Broadcast.ToString(), 3018);
+                clientSocket.Send(buffer, buffer.Length, Broadcast.ToString(), 3018);
                 clientSocket.Close();
             }
             catch { }

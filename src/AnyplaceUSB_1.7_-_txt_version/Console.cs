@@ -425,7 +425,7 @@ namespace AnyplaceUSB
                     pas = options.auth;
                 }
                 
-                u2ec.ClientStartRemoteDev(HandleClient, idx,options.auto, "");
+                u2ec.ClientStartRemoteDev(HandleClient, idx,options.auto, pas);
 
                 Console.WriteLine("Connect: " + options.connect);
 
@@ -1030,7 +1030,7 @@ namespace AnyplaceUSB
                             }
                             dev.HUBLOC30 = LOC;
                         }
-                        else if (DetectDevice[i].HUB30Location != string.Empty&&DetectDevice[i].HUB30Location.Contains("port", StringComparison.OrdinalIgnoreCase))
+                        else if (DetectDevice[i].HUB30Location != string.Empty&&DetectDevice[i].HUB30Location.IndexOf("port", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
                             if (DetectDevice[i].DeviceManufacturer.ToUpper().Contains("VIA"))
                             {
@@ -1097,7 +1097,7 @@ namespace AnyplaceUSB
 
                             dev.HUBLOC30 = LOC;
                         }
-                        else if(DetectDevice[i].HUB30Location != string.Empty && !(DetectDevice[i].HUB30Location.Contains("port", StringComparison.OrdinalIgnoreCase))&&
+                        else if(DetectDevice[i].HUB30Location != string.Empty && DetectDevice[i].HUB30Location.IndexOf("port", StringComparison.OrdinalIgnoreCase) < 0&&
                             DetectDevice[i].DeviceManufacturer.ToUpper().Contains("VIA"))
                         {
                             string[] hubloc20 = DetectDevice[i].HUBLOC20.Split(':');

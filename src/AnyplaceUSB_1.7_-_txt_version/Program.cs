@@ -1,0 +1,10 @@
+namespace AnyplaceUSB
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            console.ConsoleMain(args);
+        }
+    }
+}
