@@ -180,7 +180,7 @@ namespace AnyplaceUSB
                 {
                     foreach (TreeNode x in q.HUB30.Nodes)
                     {
-                        q.SUBDEVIC.Nodes.Add(x);
+                        q.SUBDEVIC.Nodes.Add((TreeNode)x.Clone());
                     }
                 }
                 metroListView_HUB.Items.Add(q.SUBDEVIC.Text, 0);
@@ -1005,6 +1005,8 @@ namespace AnyplaceUSB
                 int HubListViewIndex ;
                 HubListViewIndex = metroListView_HUB.Items.IndexOf(metroListView_HUB.SelectedItems[0]);
                 HUBDeivce df = DetectDevice[HubListViewIndex];
+                df.SharedDEV = 0;
+                DetectDevice[HubListViewIndex] = df;
                 foreach (TreeNode node in df.SUBDEVIC.Nodes)
                 {
                     Addtolist(node, HubListViewIndex);

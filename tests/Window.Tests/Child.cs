@@ -1,0 +1,60 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace AnyplaceUSB.Tests
+{
+    /// A second run of the window program, for the jobs that end its process: Program.Main runs as it does for a user,
+    /// and a timer answers as a person would. It prints each message box's text, then the client list once it is
+    /// filled, then picks Exit from the tray menu; "ended" follows when Program.Main returns.
+    public static class Child
+    {
+        public static int Main(string[] args)
+        {
+            Timer timer = new Timer() { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    FieldInfo text = open.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                    if (text != null && open.Visible)
+                    {
+                        Console.WriteLine(text.GetValue(open));
+                        open.Controls.OfType<Button>().First().PerformClick();
+                    }
+                    ListView clients = open is Form1 ? (ListView)typeof(Form1).GetField("metroListView_Client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(open) : null;
+                    if (clients != null && clients.Items.Count > 0)
+                    {
+                        timer.Stop();
+                        Console.WriteLine("clients: " + string.Join(", ", clients.Items.Cast<ListViewItem>().Select(i => i.Text)));
+                        ((ContextMenuStrip)typeof(Form1).GetField("contextMenuStrip1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(open)).Items[1].PerformClick();
+                    }
+                }
+            };
+            timer.Start();
+            typeof(Form1).Assembly.EntryPoint.Invoke(null, null);
+            Console.WriteLine("ended");
+            return 0;
+        }
+
+        /// Runs the child with the u2ec stand-in's state at the given path; returns what it printed.
+        public static string Run(string state)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + System.IO.Path.Combine(Window.Home, "Window.Tests.exe") + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            start.EnvironmentVariables["U2EC_STATE"] = state;
+            using (Process child = Process.Start(start))
+            {
+                string output = child.StandardOutput.ReadToEnd();
+                child.WaitForExit();
+                Xunit.Assert.Equal(0, child.ExitCode);
+                return output;
+            }
+        }
+    }
+}
