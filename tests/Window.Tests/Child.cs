@@ -8,7 +8,8 @@ namespace AnyplaceUSB.Tests
 {
     /// A second run of the window program, for the jobs that end its process: Program.Main runs as it does for a user,
     /// and a timer answers as a person would. It prints each message box's text, then the client list once it is
-    /// filled, then picks Exit from the tray menu; "ended" follows when Program.Main returns.
+    /// filled, then waits for a line on its input and picks Exit from the tray menu; "ended" follows when Program.Main
+    /// returns. (Mono binds port 3018 with SO_REUSEADDR: the socket bound last, here the child's, hears the LAN.)
     public static class Child
     {
         public static int Main(string[] args)
@@ -29,6 +30,7 @@ namespace AnyplaceUSB.Tests
                     {
                         timer.Stop();
                         Console.WriteLine("clients: " + string.Join(", ", clients.Items.Cast<ListViewItem>().Select(i => i.Text)));
+                        Console.ReadLine();
                         ((ContextMenuStrip)typeof(Form1).GetField("contextMenuStrip1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(open)).Items[1].PerformClick();
                     }
                 }
@@ -39,18 +41,30 @@ namespace AnyplaceUSB.Tests
             return 0;
         }
 
-        /// Runs the child with the u2ec stand-in's state at the given path; returns what it printed.
-        public static string Run(string state)
+        /// Runs the child with the u2ec stand-in's state at the given path, and started (once its client list is
+        /// filled) before it exits; returns what it printed.
+        public static string Run(string state, Action started = null)
         {
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + System.IO.Path.Combine(Window.Home, "Window.Tests.exe") + "\"")
             {
                 UseShellExecute = false,
-                RedirectStandardOutput = true
+                RedirectStandardOutput = true,
+                RedirectStandardInput = true
             };
             start.EnvironmentVariables["U2EC_STATE"] = state;
             using (Process child = Process.Start(start))
             {
-                string output = child.StandardOutput.ReadToEnd();
+                string output = "", line = "";
+                for (; line != null && !line.StartsWith("clients: "); output += line + "\n")
+                {
+                    line = child.StandardOutput.ReadLine();
+                }
+                if (line != null)
+                {
+                    started?.Invoke();
+                    child.StandardInput.WriteLine();
+                    output += child.StandardOutput.ReadToEnd();
+                }
                 child.WaitForExit();
                 Xunit.Assert.Equal(0, child.ExitCode);
                 return output;

@@ -1,4 +1,6 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -73,11 +75,15 @@ namespace AnyplaceUSB.Tests
         [Fact]
         public void ExitFromTheTrayEndsTheProgramAndTheLanHearsClear()
         {
-            w.Fresh();
-            Window.Peer(0xe5);
-            Window.Until(() => w.Items("metroListView_Client").Contains("127.0.0.1"));
-            Assert.Contains("ended", Child.Run(Window.NewState()));
-            Window.Until(() => !w.Items("metroListView_Client").Contains("127.0.0.1"));
+            UdpClient lan = null;
+            string output = Child.Run(Window.NewState(), () => lan = new UdpClient(new IPEndPoint(IPAddress.Loopback, 3018)));
+            using (lan)
+            {
+                IPEndPoint from = null;
+                lan.Client.ReceiveTimeout = 5000;
+                Assert.Equal(new byte[] { 0xfa, 0x04, 0xfe, 0x20 }, lan.Receive(ref from));
+            }
+            Assert.Contains("ended", output);
         }
 
         [Fact]
