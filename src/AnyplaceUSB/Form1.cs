@@ -1691,9 +1691,16 @@ namespace AnyplaceUSB
                     {
                         u2ec.ClientRemoveRemoteDev(tempRemote, i);
                     }
-                    ClientHandle.RemoveAt(proIndex - SearchHANDELS.Items.Count);
-                    metroListView_Client.Items.RemoveAt(proIndex - SearchHANDELS.Items.Count);
-                    ClientSERVER.Items.RemoveAt(proIndex - SearchHANDELS.Items.Count);
+                    if (proIndex + 1 > SearchHANDELS.Items.Count)
+                    {
+                        ClientHandle.RemoveAt(proIndex - SearchHANDELS.Items.Count);
+                        metroListView_Client.Items.RemoveAt(proIndex - SearchHANDELS.Items.Count);
+                        ClientSERVER.Items.RemoveAt(proIndex - SearchHANDELS.Items.Count);
+                    }
+                    else
+                    {
+                        SearchHANDELS.Items.RemoveAt(proIndex);
+                    }
                 }
                 else
                 {

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace AnyplaceUSB.Tests
@@ -103,6 +104,17 @@ namespace AnyplaceUSB.Tests
             w.Select("metroListView_Client", "vm-remove");
             w.Click("metroButton_Remove");
             Assert.DoesNotContain("vm-remove", w.Items("metroListView_Client"));
+        }
+
+        [Fact]
+        public void RemoveTakesADiscoveredServerOffTheList()
+        {
+            Window.Peer(0xe5);
+            Window.Until(() => w.Items("metroListView_Client").Contains("127.0.0.1"));
+            w.Select("metroListView_Client", "127.0.0.1");
+            w.Click("metroButton_Remove");
+            Assert.DoesNotContain("127.0.0.1", w.Items("metroListView_Client"));
+            Assert.Contains("Remote Device", w.Items("metroListView_Client"));
         }
 
         [Fact]
