@@ -1857,7 +1857,7 @@ namespace AnyplaceUSB
                             if (!AddrList.Contains(e.Address.ToString()))
                             {
                                 AddrList.Add(e.Address.ToString());
-                                SearchHANDELS.Items.Add(hostlist);
+                                this.Invoke((MethodInvoker)delegate { SearchHANDELS.Items.Add(hostlist); });
                             }
                         }
                         ClientRefresh(this, null);
@@ -1866,20 +1866,23 @@ namespace AnyplaceUSB
                 else if (recvBuffer[2] == (byte)CMD.CMD_SERVER_UPDATE)
                 {
 
-                    SendDiscover();
+                    this.Invoke((MethodInvoker)SendDiscover);
                 }
                 else if (recvBuffer[2] == (byte)CMD.CMD_CLIENT_CLEAR)
                 {
 
                     string Findip = e.Address.ToString();
-                    for (int k = SearchHANDELS.Items.Count - 1; k >= 0; k--)
+                    this.Invoke((MethodInvoker)delegate
                     {
-                        if (SearchHANDELS.Items[k].Text.Equals(Findip))
+                        for (int k = SearchHANDELS.Items.Count - 1; k >= 0; k--)
                         {
-                            SearchHANDELS.Items.RemoveAt(k);
+                            if (SearchHANDELS.Items[k].Text.Equals(Findip))
+                            {
+                                SearchHANDELS.Items.RemoveAt(k);
+                            }
                         }
-                    }
-                    ClientRefresh(this, null);
+                        ClientRefresh(this, null);
+                    });
                 }
 
 
