@@ -16,6 +16,12 @@ namespace AnyplaceUSB.Tests
             w.Fresh("SERVER");
         }
 
+        void Share(string device, int port)
+        {
+            w.Select("listView_Device", device);
+            w.Click("Button_Share", Window.Fill("metroButton_OK", "numericUpDown_Port", port));
+        }
+
         [Fact]
         public void HubIsListedAndSelectingItListsItsPluggedInDevices()
         {
@@ -66,8 +72,7 @@ namespace AnyplaceUSB.Tests
         {
             w.PassHubCheck();
             w.Select("metroListView_HUB", Hub);
-            w.Select("listView_Device", "USB Mass Storage");
-            w.Click("Button_Share", Window.Fill("metroButton_OK", "numericUpDown_Port", 5001));
+            Share("USB Mass Storage", 5001);
             Window.Until(() => w.Items("metroListView_Client").Contains("127.0.0.1"));
             w.Menu("uNSHAREToolStripMenuItem");
             Assert.DoesNotContain("share USBLOC=1:1:2", Window.State);
@@ -79,10 +84,8 @@ namespace AnyplaceUSB.Tests
         {
             w.PassHubCheck();
             w.Select("metroListView_HUB", Hub);
-            w.Select("listView_Device", "USB Mass Storage");
-            w.Click("Button_Share", Window.Fill("metroButton_OK", "numericUpDown_Port", 5001));
-            w.Select("listView_Device", "USB-Serial Controller");
-            w.Click("Button_Share", Window.Fill("metroButton_OK", "numericUpDown_Port", 5002));
+            Share("USB Mass Storage", 5001);
+            Share("USB-Serial Controller", 5002);
             Window.Until(() => w.Items("metroListView_Client").Contains("127.0.0.1"));
             Window.Peer(0xfe);
             Window.Until(() => !w.Items("metroListView_Client").Contains("127.0.0.1"));
