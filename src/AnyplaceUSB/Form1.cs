@@ -2017,6 +2017,7 @@ namespace AnyplaceUSB
 
         private void toolStripMenuItem3_Click(object sender, EventArgs e)
         {
+            notifyIcon1.Visible = false;
             Application.Exit();
         }
 
