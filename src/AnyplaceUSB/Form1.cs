@@ -319,7 +319,7 @@ namespace AnyplaceUSB
                             loc30 = retVal;
                             if (loc30.Equals(DetectDevice[i].HUBLOC20))
                             {
-                                return;
+                                continue;
                             }
 
                             dev.HUBLOC30 = loc30;
@@ -565,6 +565,7 @@ namespace AnyplaceUSB
 
                         foreach (USBClass.DeviceProperties P in HIDDeviceProperties)
                         {
+                            LOC = string.Empty;
                             if (P.InstanceID.Contains(dev.SerialNumber.ToUpper()))
                             {
                                 if (P.DevicePath == null)
@@ -576,7 +577,6 @@ namespace AnyplaceUSB
                                 {
                                     break;
                                 }
-                                LOC = string.Empty;
                                 string[] TEMP = (P.DevicePath).Substring(x).Split('#');
 
                                 for (int k = 0; k < TEMP.Length; k++)
@@ -828,7 +828,7 @@ namespace AnyplaceUSB
             u2ec.UpdateUsbTree();
             UpdataTreeView(metroListView_HUB);
             DelayCheck.Stop();
-            this.Cursor = System.Windows.Forms.Cursors.Default;
+            this.Invoke((MethodInvoker)delegate { this.Cursor = System.Windows.Forms.Cursors.Default; });
 
         }
         System.Timers.Timer DelayCheck = new System.Timers.Timer(5000);  //delay to check
@@ -1108,7 +1108,10 @@ namespace AnyplaceUSB
                                       f_share.Share_Crypt,
                                       f_share.Share_Compress);
                     listView_Device_ItemSelectionChanged(this, null);
-                    ShareDEVCNT++;
+                    if (status == true)
+                    {
+                        ShareDEVCNT++;
+                    }
 
                 }
                 catch
@@ -1578,7 +1581,7 @@ namespace AnyplaceUSB
 
             int Index = listView_ClientDEV.Items.IndexOf(listView_ClientDEV.SelectedItems[0]);
             int ProIndex = metroListView_Client.Items.IndexOf(metroListView_Client.SelectedItems[0]);
-            u2ec.ClientAddRemoteDev(HandleClient, Index);
+            u2ec.ClientAddRemoteDev((IntPtr)metroListView_Client.SelectedItems[0].Tag, Index);
             u2ec.ClientRemoteDevRequiresAuth((IntPtr)metroListView_Client.SelectedItems[0].Tag, Index, out bool RemotePasswardNeeded);
 
 
@@ -1685,12 +1688,12 @@ namespace AnyplaceUSB
                 if (!Object.Equals(tempRemote, myRemote))
                 {
 
-                    listView_ClientDEV.Clear();
                     int proIndex = metroListView_Client.Items.IndexOf(metroListView_Client.SelectedItems[0]);
                     for (int i = 0; i < listView_ClientDEV.Items.Count; i++)
                     {
                         u2ec.ClientRemoveRemoteDev(tempRemote, i);
                     }
+                    listView_ClientDEV.Clear();
                     if (proIndex + 1 > SearchHANDELS.Items.Count)
                     {
                         ClientHandle.RemoveAt(proIndex - SearchHANDELS.Items.Count);
@@ -1746,12 +1749,12 @@ namespace AnyplaceUSB
             {
                 if (listView_ClientDEV.Items.Count != 0)
                 {
-                    listView_ClientDEV.Clear();
                     for (int i = 0; i < listView_ClientDEV.Items.Count; i++)
                     {
 
                         u2ec.ClientRemoveRemoteDev(tempRemote, i);
                     }
+                    listView_ClientDEV.Clear();
 
 
                 }
@@ -1827,7 +1830,11 @@ namespace AnyplaceUSB
                 var z = ((UdpState)(ar.AsyncState));
                 byte[] recvBuffer = u.EndReceive(ar, ref e);
 
-                if (recvBuffer[2] == (byte)CMD.CMD_DISCOVER_TARGET)
+                if (recvBuffer.Length < 3)
+                {
+                    // too short to hold a command: ignored
+                }
+                else if (recvBuffer[2] == (byte)CMD.CMD_DISCOVER_TARGET)
                 {
                     if (ShareDEVCNT > 0)
                     {

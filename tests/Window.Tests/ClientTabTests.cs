@@ -59,6 +59,21 @@ namespace AnyplaceUSB.Tests
         }
 
         [Fact]
+        public void ConnectThroughADiscoveredServerAddsItsDeviceAfterAnotherEcho()
+        {
+            Window.Edit("remote at=127.0.0.1:5000", "");
+            w.Click("metroButton_CliRefresh");
+            Window.Peer(0xe5);
+            Window.Until(() => w.Items("metroListView_Client").Contains("127.0.0.1"));
+            w.Select("metroListView_Client", "127.0.0.1");
+            w.Select("listView_ClientDEV", "USB Keyboard / front desk / 127.0.0.1:5000");
+            Window.Peer(0xe5);
+            System.Threading.Thread.Sleep(1000);
+            Assert.Equal(new[] { "Connect success!" }, w.Click("metroButton_connect", Window.Fill("metroButton_OK", "textBox_Password", "secret", "textBox_Confirm", "secret")));
+            Assert.Contains("remote at=127.0.0.1:5000", Window.State);
+        }
+
+        [Fact]
         public void ConnectWithDifferingOrWrongPasswordsConnectsNothing()
         {
             SelectKeyboard();
@@ -114,7 +129,7 @@ namespace AnyplaceUSB.Tests
             w.Select("metroListView_Client", "127.0.0.1");
             w.Click("metroButton_Remove");
             Assert.DoesNotContain("127.0.0.1", w.Items("metroListView_Client"));
-            Assert.Contains("Remote Device", w.Items("metroListView_Client"));
+            Assert.DoesNotContain("remote", Window.State);
         }
 
         [Fact]

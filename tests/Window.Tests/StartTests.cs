@@ -28,6 +28,20 @@ namespace AnyplaceUSB.Tests
         }
 
         [Fact]
+        public void DatagramTooShortForACommandIsIgnored()
+        {
+            string output = Child.Run(Window.NewState(), () =>
+            {
+                using (UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                {
+                    peer.Send(new byte[] { 0xfa, 0x04 }, 2, new IPEndPoint(IPAddress.Loopback, 3018));
+                }
+                System.Threading.Thread.Sleep(1000);
+            });
+            Assert.Contains("ended", output);
+        }
+
+        [Fact]
         public void StoppedServiceIsSaidAndTheProgramExits()
         {
             string output = Child.Run(Path.Combine(Path.GetTempPath(), "no-u2ec-state.txt"));
