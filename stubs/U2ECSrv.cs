@@ -1,7 +1,8 @@
 // Stand-in for u2ec, the USB-over-network service (UsbService) and its client library, which can't be had here.
 // What the service knows is kept in one plain text file, named by the environment variable U2EC_STATE
 // (u2ec-state.txt in the working folder where it is not set): read on each call, written back after each change,
-// so that the window and the console programs see one state. Each line is a kind and its fields, key=value split by ';':
+// so that the window and the console programs see one state. Without the file the service is stopped: it holds
+// nothing and changes nothing. Each line is a kind and its fields, key=value split by ';':
 //   dev     a USB device of this machine: USBLOC, name, VID, PID, class (hex; 09 is a hub), SERIAL, plugged (1 or 0),
 //           and the USBClass device properties (InstanceID, DevicePath, DeviceLocation, ...)
 //   share   a shared device: USBLOC, port, desc, password (when authorization is on), crypt, compress, connected (the client's address)
@@ -44,7 +45,7 @@ namespace USB2Ethernet_1._1u
         internal static List<Entry> Load()
         {
             List<Entry> all = new List<Entry>();
-            foreach (string line in File.ReadAllLines(StatePath))
+            foreach (string line in CheckUsbService() ? File.ReadAllLines(StatePath) : new string[0])
             {
                 string text = line.Trim();
                 if (text.Length == 0 || text.StartsWith("#"))
@@ -68,7 +69,10 @@ namespace USB2Ethernet_1._1u
 
         private static void Save(List<Entry> all)
         {
-            File.WriteAllLines(StatePath, all.Select(e => e.Kind + " " + string.Join(";", e.Fields.Select(f => f.Key + "=" + f.Value))));
+            if (CheckUsbService())
+            {
+                File.WriteAllLines(StatePath, all.Select(e => e.Kind + " " + string.Join(";", e.Fields.Select(f => f.Key + "=" + f.Value))));
+            }
         }
 
         private static List<Entry> Devices(List<Entry> all)

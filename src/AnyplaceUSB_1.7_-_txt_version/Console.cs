@@ -329,7 +329,11 @@ namespace AnyplaceUSB
                 {
                     isauth = true;
                 }
-                u2ec.ServerShareUsbDev(HandleServer, handle, options.tcp,options.desc,isauth,options.auth,options.crypt,false);
+                if (!u2ec.ServerShareUsbDev(HandleServer, handle, options.tcp,options.desc,isauth,options.auth,options.crypt,false))
+                {
+                    Console.WriteLine("Share Devices fail");
+                    return 0;
+                }
                 Console.WriteLine("Share Devices:");
                 Console.WriteLine(Devname + ".............OK!");
             }
@@ -348,7 +352,11 @@ namespace AnyplaceUSB
                         }
                     }
                 }
-                u2ec.ServerUnshareUsbDev(HandleServer, handle);
+                if (!u2ec.ServerUnshareUsbDev(HandleServer, handle))
+                {
+                    Console.WriteLine("Unshare Devices fail");
+                    return 0;
+                }
                 Console.WriteLine("Unshare Devices:");
                 Console.WriteLine(Devname + ".............OK!");
             }
@@ -372,7 +380,11 @@ namespace AnyplaceUSB
                         }
                     }
                 }
-                u2ec.ServerDisconnectRemoteDev(HandleServer, handle);
+                if (!u2ec.ServerDisconnectRemoteDev(HandleServer, handle))
+                {
+                    Console.WriteLine("Interrupt the current connection fail");
+                    return 0;
+                }
                 Console.WriteLine("Interrupt the current connection for this device:");
                 Console.WriteLine(Devname + ".............OK!");
             }
@@ -425,7 +437,11 @@ namespace AnyplaceUSB
                     pas = options.auth;
                 }
                 
-                u2ec.ClientStartRemoteDev(HandleClient, idx,options.auto, pas);
+                if (!u2ec.ClientStartRemoteDev(HandleClient, idx,options.auto, pas))
+                {
+                    Console.WriteLine("Connect fail: " + options.connect);
+                    return 0;
+                }
 
                 Console.WriteLine("Connect: " + options.connect);
 
@@ -448,7 +464,11 @@ namespace AnyplaceUSB
                     }
                 }
               
-                u2ec.ClientRemoveRemoteDev(HandleClient, idx);
+                if (!u2ec.ClientRemoveRemoteDev(HandleClient, idx))
+                {
+                    Console.WriteLine("Remove fail: " + options.remove);
+                    return 0;
+                }
 
 
                 Console.WriteLine("Remove: " + options.remove);
@@ -471,7 +491,11 @@ namespace AnyplaceUSB
                     }
                 }
 
-                u2ec.ClientStopRemoteDev(HandleClient, idx);
+                if (!u2ec.ClientStopRemoteDev(HandleClient, idx))
+                {
+                    Console.WriteLine("Disconnect fail: " + options.disconnect);
+                    return 0;
+                }
                    
 
                 Console.WriteLine("Disconnect: " + options.disconnect);
@@ -487,9 +511,10 @@ namespace AnyplaceUSB
         private static void CreateServer() {
             HandleServer = 0;
             TreeNode ROOT = new TreeNode();
+            ROOT.Nodes.Add("USB list device");
             if (u2ec.ServerCreateEnumUsbDev(out HandleServer))
             {
-                EnumHubToList(HandleServer, HandleServer, ROOT.Nodes.Add("USB list device"));
+                EnumHubToList(HandleServer, HandleServer, ROOT.Nodes[0]);
             }
             console.SearchNode(ROOT.Nodes[0]);
             console.SearchHIDLOC();
@@ -697,14 +722,13 @@ namespace AnyplaceUSB
                     {
                         foreach (USBClass.DeviceProperties d in list)
                         {
-
+                            BASE = String.Empty;
                             if (d.InstanceID.Contains(h.SerialNumber.ToUpper()))
                             {
                                 /// 從裝置路徑中取出port路徑資訊
                                 if (d.DevicePath == null) break;
                                 int idx = d.DevicePath.ToUpper().IndexOf("USBROOT");
                                 if (idx < 0) break;      //不是外接USB HUB連線之設備
-                                BASE = String.Empty;
                                 string[] temp = d.DevicePath.Substring(idx).Split('#');
                                 for (int i = 0; i < temp.Length; i++)
                                 {
@@ -1026,7 +1050,7 @@ namespace AnyplaceUSB
                             LOC = BASE;
                             if (LOC.Equals(DetectDevice[i].HUBLOC20))
                             {
-                                return;
+                                continue;
                             }
                             dev.HUBLOC30 = LOC;
                         }

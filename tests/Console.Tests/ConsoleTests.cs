@@ -77,6 +77,13 @@ namespace AnyplaceUSB.Tests
         }
 
         [Fact]
+        public void ShowUsbListWithTheServiceStoppedListsNothing()
+        {
+            Environment.SetEnvironmentVariable("U2EC_STATE", state + ".stopped");
+            Assert.EndsWith("Devices List:\n", Run("-S"));
+        }
+
+        [Fact]
         public void ShowSharedListsOnlyTheSharedPorts()
         {
             PassHubCheck();
@@ -87,6 +94,7 @@ namespace AnyplaceUSB.Tests
         public void ShareGivesItsOptionsToTheService()
         {
             PassHubCheck();
+            Assert.EndsWith("Share Devices fail\n", Run("-s", "1:1:2", "--tcp=5000"));
             Assert.EndsWith("Share Devices:\nUSB Mass Storage.............OK!\n", Run("-s", "1:1:2", "--tcp=5001", "--desc=disk", "--auth=pw", "--crypt"));
             Assert.Contains("share USBLOC=1:1:2;port=5001;desc=disk;password=pw;crypt=1;compress=0;connected=", State);
         }
@@ -147,8 +155,9 @@ namespace AnyplaceUSB.Tests
         [Fact]
         public void RemoteDevicesAreFoundByAnyPartOfTheirName()
         {
+            Assert.EndsWith("Connect fail: Mouse\n", Run("-c", "Mouse", "--auth=secret"));
             Run("-c", "Keyboard", "--auth=secret");
-            Run("-d", "Mouse");
+            Assert.EndsWith("Disconnect fail: Mouse\n", Run("-d", "Mouse"));
             Assert.EndsWith("No. : Device\n0 : USB Keyboard / 127.0.0.1:5000 / Connected to 127.0.0.1\n", Run("-r"));
         }
 
