@@ -32,10 +32,7 @@ namespace AnyplaceUSB.Tests
         {
             string output = Child.Run(Window.NewState(), () =>
             {
-                using (UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                {
-                    peer.Send(new byte[] { 0xfa, 0x04 }, 2, new IPEndPoint(IPAddress.Loopback, 3018));
-                }
+                Window.Peer(0xe2, 2);
                 System.Threading.Thread.Sleep(1000);
             });
             Assert.Contains("ended", output);

@@ -238,12 +238,12 @@ namespace AnyplaceUSB.Tests
             return parent.Nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n)));
         }
 
-        /// A peer on the LAN: one discovery packet from its own socket to the window's port 3018.
-        public static void Peer(byte command)
+        /// A peer on the LAN: one discovery packet (its first length bytes) from its own socket to the window's port 3018.
+        public static void Peer(byte command, int length = 4)
         {
             using (UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
-                peer.Send(new byte[] { 0xfa, 0x04, command, 0x20 }, 4, new IPEndPoint(IPAddress.Loopback, 3018));
+                peer.Send(new byte[] { 0xfa, 0x04, command, 0x20 }, length, new IPEndPoint(IPAddress.Loopback, 3018));
             }
         }
     }
