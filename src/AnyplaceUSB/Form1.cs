@@ -482,33 +482,33 @@ namespace AnyplaceUSB
                 devInfo.HUBLOC30 = String.Empty;
                 devInfo.HUB30Location = String.Empty;
                 devInfo.SUBDEVIC = currentNode.Parent;
-                if (devInfo.HID.PortCNT == (byte)82)
+                if (devInfo.HID.PortCNT == (byte)INFO.PORTCNT_3)
                 {
                     devInfo.SUBDEVIC.Text = "USB 3 port HUB";
                 }
-                else if (devInfo.HID.PortCNT == (byte)97)
+                else if (devInfo.HID.PortCNT == (byte)INFO.PORTCNT_6)
                 {
                     devInfo.SUBDEVIC.Text = "USB 6 port HUB";
                 }
-                else if (devInfo.HID.PortCNT == (byte)130)
+                else if (devInfo.HID.PortCNT == (byte)INFO.PORTCNT_9)
                 {
                     devInfo.SUBDEVIC.Text = "USB 9 port HUB";
                 }
-                else if (devInfo.HID.PortCNT == (byte)163)
+                else if (devInfo.HID.PortCNT == (byte)INFO.PORTCNT_12)
                 {
                     devInfo.SUBDEVIC.Text = "USB 12 port HUB";
                 }
-                else if (devInfo.HID.PortCNT == (byte)35)
+                else if (devInfo.HID.PortCNT == (byte)INFO.SERIAL)
                 {
                     devInfo.SUBDEVIC.Text = "USB SERIAL HUB";
 
                 }
-                else if (devInfo.HID.PortCNT == (byte)64)
+                else if (devInfo.HID.PortCNT == (byte)INFO.PORTCNT_1)
                 {
                     devInfo.SUBDEVIC.Text = "AnyplaceUSB MINI";
 
                 }
-                else if (devInfo.HID.PortCNT == (byte)66)
+                else if (devInfo.HID.PortCNT == (byte)INFO.HUB)
                 {
                     devInfo.SUBDEVIC.Text = "USB HUB";
                 }
@@ -1920,7 +1920,7 @@ namespace AnyplaceUSB
         {
             AddrList.Clear();
             SearchHANDELS.Clear();
-            byte[] buffer = { 0xfa, 0x04, 0xe2, 0x20 };
+            byte[] buffer = { (byte)CMD.TAG_CMD, 0x04, (byte)CMD.CMD_DISCOVER_TARGET, 0x20 };
 
             IPHostEntry ipHostInfo = Dns.GetHostEntry(Dns.GetHostName());
             foreach (IPAddress ip in ipHostInfo.AddressList)
@@ -1946,19 +1946,19 @@ namespace AnyplaceUSB
         void SendDiscoverECHO(string ADDR)
         {
             AddrList.Clear();
-            byte[] buffer = { 0xfa, 0x04, 0xe5, 0x20 };
+            byte[] buffer = { (byte)CMD.TAG_CMD, 0x04, (byte)CMD.CMD_DISCOVER_ECHO, 0x20 };
             clientSocket.BeginSend(buffer, buffer.Length, ADDR, 3018, new AsyncCallback(OnSend), null);
         }
 
         void SendUpdate()
         {
-            byte[] buffer = { 0xfa, 0x04, 0xde, 0x20 };
+            byte[] buffer = { (byte)CMD.TAG_CMD, 0x04, (byte)CMD.CMD_SERVER_UPDATE, 0x20 };
             clientSocket.BeginSend(buffer, buffer.Length, Broadcast.ToString(), 3018, new AsyncCallback(OnSend), null);
         }
 
         void SendCLEAR()
         {
-            byte[] buffer = { 0xfa, 0x04, 0xfe, 0x20 };
+            byte[] buffer = { (byte)CMD.TAG_CMD, 0x04, (byte)CMD.CMD_CLIENT_CLEAR, 0x20 };
             clientSocket.BeginSend(buffer, buffer.Length, Broadcast.ToString(), 3018, new AsyncCallback(OnSend), null);
         }
         
@@ -1971,7 +1971,7 @@ namespace AnyplaceUSB
         {
             try
             {
-                byte[] buffer = { 0xfa, 0x04, 0xfe, 0x20 };
+                byte[] buffer = { (byte)CMD.TAG_CMD, 0x04, (byte)CMD.CMD_CLIENT_CLEAR, 0x20 };
                 clientSocket.Send(buffer, buffer.Length, Broadcast.ToString(), 3018);
                 clientSocket.Close();
             }
