@@ -293,7 +293,7 @@ namespace AnyplaceUSB
                             int x = (DetectDevice[i].HUBLOC30).ToUpper().IndexOf("USBROOT");
                             if (x > 0)
                             {
-                                TEMP = DetectDevice[i].HUBLOC30.Substring(x); ;
+                                TEMP = DetectDevice[i].HUBLOC30.Substring(x);
                             }
                             else
                             {
@@ -924,11 +924,11 @@ namespace AnyplaceUSB
                 {
                     DevTreeNode.Checked = true;
                 }
-                if (B == (byte)0x08) //mass storage
+                if (B == 0x08) //mass storage
                 {
                     DevTreeNode.ImageIndex = 4;
                 }
-                else if (B == (byte)0x03) //hid   ALL HID FORMAT
+                else if (B == 0x03) //hid   ALL HID FORMAT
                 {
                     DevTreeNode.ImageIndex = 2;
                 }
@@ -1002,8 +1002,7 @@ namespace AnyplaceUSB
             {
 
                 listView_Device.Clear();
-                int HubListViewIndex ;
-                HubListViewIndex = metroListView_HUB.Items.IndexOf(metroListView_HUB.SelectedItems[0]);
+                int HubListViewIndex = metroListView_HUB.Items.IndexOf(metroListView_HUB.SelectedItems[0]);
                 HUBDeivce df = DetectDevice[HubListViewIndex];
                 df.SharedDEV = 0;
                 DetectDevice[HubListViewIndex] = df;
@@ -1060,8 +1059,7 @@ namespace AnyplaceUSB
 
         private void MetroContextMenu1_Opening(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            Point _PointToClient;
-            _PointToClient = listView_Device.PointToClient(Control.MousePosition);
+            Point _PointToClient = listView_Device.PointToClient(Control.MousePosition);
             ListViewHitTestInfo test = listView_Device.HitTest(_PointToClient);
             e.Cancel = test.Item == null;
         }
@@ -1295,7 +1293,7 @@ namespace AnyplaceUSB
             string DevName = value.ToString();
             if (DevName.Length == 0)
                 DevName = "Unknown";
-            bool ret = u2ec.ClientGetRemoteDevNetSettings(Context, Index, out value);
+            u2ec.ClientGetRemoteDevNetSettings(Context, Index, out value);
             Object DstIP = null;
             int status = 0;
             string NetAddr = value.ToString();
@@ -1355,15 +1353,13 @@ namespace AnyplaceUSB
             listView_ClientDEV.FocusedItem = null;
             foreach (ListViewItem L in SearchHANDELS.Items)
             {
-                ListViewItem SerchClone = new ListViewItem();
-                SerchClone = (ListViewItem)L.Clone();
+                ListViewItem SerchClone = (ListViewItem)L.Clone();
                 metroListView_Client.Items.Add(SerchClone);
 
             }
             foreach (ListViewItem L in ClientSERVER.Items)
             {
-                ListViewItem CliClone = new ListViewItem();
-                CliClone = (ListViewItem)L.Clone();
+                ListViewItem CliClone = (ListViewItem)L.Clone();
                 metroListView_Client.Items.Add(CliClone);
             }
             if (HandleRemote != IntPtr.Zero)
@@ -1395,8 +1391,7 @@ namespace AnyplaceUSB
                
                 if (Remote != null)
                 {
-                    ListViewItem RemoteClone = new ListViewItem();
-                    RemoteClone = (ListViewItem)Remote.Clone();
+                    ListViewItem RemoteClone = (ListViewItem)Remote.Clone();
                     metroListView_Client.Items.Add(RemoteClone);
                 }
             }
@@ -1489,10 +1484,7 @@ namespace AnyplaceUSB
             listView_ClientDEV.Clear();
             if (metroListView_Client.SelectedItems.Count > 0)
             {
-                int listviewIndex=-1;
-                
-               
-                listviewIndex = metroListView_Client.Items.IndexOf(metroListView_Client.SelectedItems[0]);
+                int listviewIndex = metroListView_Client.Items.IndexOf(metroListView_Client.SelectedItems[0]);
                
 
                 if (HandleClient != IntPtr.Zero)
@@ -1558,8 +1550,7 @@ namespace AnyplaceUSB
             if (F_AddDEV.DialogResult == DialogResult.OK)
             {
 
-                string LOC = string.Empty;
-                LOC = F_AddDEV.IP + ":" + F_AddDEV.TCP_PORT;
+                string LOC = F_AddDEV.IP + ":" + F_AddDEV.TCP_PORT;
                 if (F_AddDEV.IP == null || F_AddDEV.TCP_PORT == null)
                 {
                     return;
@@ -1759,7 +1750,6 @@ namespace AnyplaceUSB
 
                 }
                 int proIndex = metroListView_Client.Items.IndexOf(metroListView_Client.SelectedItems[0]);
-                ListViewItem temp = metroListView_Client.Items[proIndex];
                 metroListView_Client.Items.RemoveAt(proIndex);
                 if (proIndex + 1 <= ClientSERVER.Items.Count + SearchHANDELS.Items.Count)
                 {
