@@ -244,7 +244,7 @@ namespace AnyplaceUSB
                     {
                         if (SerchDev((TreeNode)n,InName,ref Handle,ref DeviceNAME))
                         {
-                            return true; ;
+                            return true;
                         }
                     }
                 }
@@ -300,7 +300,7 @@ namespace AnyplaceUSB
             else if (options.device!=null&&options.tcp!=0)
             {
                 nint handle=0;
-                string Devname = string.Empty;;
+                string Devname = string.Empty;
                 int ValidShareddev = 0;
                 int validDEV=0;
                 bool serch= false ; 
@@ -532,7 +532,7 @@ namespace AnyplaceUSB
                 h.SUBDEVIC.Checked = true;
             }
         }
-        private static void EnumHubToList(System.IntPtr Context, nint HubContext, TreeNode Parent)
+        private static void EnumHubToList(nint Context, nint HubContext, TreeNode Parent)
         {
             TreeNode node = Parent;
             if (Context != HubContext)
@@ -598,29 +598,29 @@ namespace AnyplaceUSB
         }
         private static String BuildServerDevName(nint Context, nint HandleDev)
         {
-            object Name = null;
-            u2ec.ServerGetUsbDevName(Context, HandleDev, out Name);
-            String str = Name.ToString();
-            object dev = null;
-            int V;
+            object value = null;
+            u2ec.ServerGetUsbDevName(Context, HandleDev, out value);
+            String DevName = value.ToString();
+            object DstIP = null;
+            int status;
 
-            if (u2ec.ServerGetUsbDevStatus(Context, HandleDev, out V, out dev))
+            if (u2ec.ServerGetUsbDevStatus(Context, HandleDev, out status, out DstIP))
             {
              
 
-                if (u2ec.ServerGetSharedUsbDevNetSettings(Context, HandleDev, out Name))
+                if (u2ec.ServerGetSharedUsbDevNetSettings(Context, HandleDev, out value))
                 {
-                    String str4 = Name.ToString();
-                    str += " / Shared - " + (str4.Contains(':') ? "callback:" : "") + str4;
-                    if (dev.ToString().Length > 0 && V == 2)
+                    String NetAddr = value.ToString();
+                    DevName += " / Shared - " + (NetAddr.Contains(':') ? "callback:" : "") + NetAddr;
+                    if (DstIP.ToString().Length > 0 && status == 2)
                     {
-                        str += " / Connected to " + dev.ToString();
+                        DevName += " / Connected to " + DstIP.ToString();
                     }
                 }
 
 
             }
-            return str;
+            return DevName;
         }
         static void SearchNode(TreeNode parentNode)
         {
@@ -923,9 +923,9 @@ namespace AnyplaceUSB
         }
         public static void SearchHIDLOC()
         {
-            List<USBClass.DeviceProperties> list = new List<USBClass.DeviceProperties>();
-            USBClass.GetHIDDevice(0x704, (int)INFO.ProductID, ref list);
-            foreach (USBClass.DeviceProperties d in list)
+            List<USBClass.DeviceProperties> HIDDeviceProperties = new List<USBClass.DeviceProperties>();
+            USBClass.GetHIDDevice(0x704, (int)INFO.ProductID, ref HIDDeviceProperties);
+            foreach (USBClass.DeviceProperties d in HIDDeviceProperties)
             {
                 if (d.InstanceID == string.Empty)
                 {
@@ -936,10 +936,10 @@ namespace AnyplaceUSB
                     string serial = Encoding.UTF8.GetString(console.DetectDevice[i].HID.Serial).ToUpper();
                     if (d.InstanceID.Contains(serial))
                     {
-                        List<USBClass.DeviceProperties> list2 = new List<USBClass.DeviceProperties>();
+                        List<USBClass.DeviceProperties> properties = new List<USBClass.DeviceProperties>();
                         USBClass.GetUSBDevice(uint.Parse("05E3", System.Globalization.NumberStyles.AllowHexSpecifier),
-                            uint.Parse("0610", System.Globalization.NumberStyles.AllowHexSpecifier), ref list2);
-                        foreach (USBClass.DeviceProperties d2 in list2)
+                            uint.Parse("0610", System.Globalization.NumberStyles.AllowHexSpecifier), ref properties);
+                        foreach (USBClass.DeviceProperties d2 in properties)
                         {
                             if (d2.DevicePath == string.Empty && d2.DeviceLocation == string.Empty && d2.DevicePhysicalObjectName == string.Empty)
                             {
@@ -964,15 +964,15 @@ namespace AnyplaceUSB
         }
         public static void ADD30HUB()
         {
-            List<USBClass.DeviceProperties> list = new List<USBClass.DeviceProperties>();
+            List<USBClass.DeviceProperties> HUB30 = new List<USBClass.DeviceProperties>();
 
             USBClass.GetUSBDevice(uint.Parse("05E3", System.Globalization.NumberStyles.AllowHexSpecifier),
-                uint.Parse("0617", System.Globalization.NumberStyles.AllowHexSpecifier), ref list);
-            List<USBClass.DeviceProperties> list2 = new List<USBClass.DeviceProperties>();
+                uint.Parse("0617", System.Globalization.NumberStyles.AllowHexSpecifier), ref HUB30);
+            List<USBClass.DeviceProperties> HUB30Att = new List<USBClass.DeviceProperties>();
             USBClass.GetUSBDevice(uint.Parse("05E3", System.Globalization.NumberStyles.AllowHexSpecifier),
-                uint.Parse("0620", System.Globalization.NumberStyles.AllowHexSpecifier), ref list2);
-            list.AddRange(list2);
-            foreach (USBClass.DeviceProperties d in list)
+                uint.Parse("0620", System.Globalization.NumberStyles.AllowHexSpecifier), ref HUB30Att);
+            HUB30.AddRange(HUB30Att);
+            foreach (USBClass.DeviceProperties d in HUB30)
             {
                 for (int i = 0; i < console.DetectDevice.Count; i++)
                 {
@@ -1180,41 +1180,41 @@ namespace AnyplaceUSB
         }
         private static Boolean BuildClientName(nint Context, int Index, out object Name)
         {
-            object str = null;
-            if (!u2ec.ClientGetRemoteDevName(HandleClient, Index, out str))
+            object value = null;
+            if (!u2ec.ClientGetRemoteDevName(HandleClient, Index, out value))
             {
                 Name = null;
                 return false;
             }
-            string str2 = str.ToString();
-            if (str2.Length == 0)
+            string DevName = value.ToString();
+            if (DevName.Length == 0)
             {
-                str2 = "Unknown";
+                DevName = "Unknown";
             }
-            string str3;
-            object str4 = null;
-            u2ec.ClientGetRemoteDevNetSettings(HandleClient, Index, out str4);
-            object o = null;
-            int V;
-            str3 = str4.ToString();
-            str2 += " / ";
-            if (!str4.ToString().Contains("RDP") && !str3.Contains(':'))
+            string NetAddr;
+            object NetSettings = null;
+            u2ec.ClientGetRemoteDevNetSettings(HandleClient, Index, out NetSettings);
+            object DstIP = null;
+            int status;
+            NetAddr = NetSettings.ToString();
+            DevName += " / ";
+            if (!NetSettings.ToString().Contains("RDP") && !NetAddr.Contains(':'))
             {
-                str2 += "callback:";
+                DevName += "callback:";
             }
-            str2 += str3;
+            DevName += NetAddr;
             /// 取出該UID對應之USB設備狀態
-            if (u2ec.ClientGetStateSharedDevice(Context, Index, out V, out o))
+            if (u2ec.ClientGetStateSharedDevice(Context, Index, out status, out DstIP))
             {
-                str3 = o.ToString();
+                NetAddr = DstIP.ToString();
 
-                    if (V == /*CLI_STATE_REMOTEDEV_CONNECTED*/2)
+                    if (status == /*CLI_STATE_REMOTEDEV_CONNECTED*/2)
                     {
-                        str2 += " / Connected";
-                        if (str3.Length > 0)
+                        DevName += " / Connected";
+                        if (NetAddr.Length > 0)
                         {
                             
-                            str2 += " to " + str3;
+                            DevName += " to " + NetAddr;
                         }
 
                     }
@@ -1222,7 +1222,7 @@ namespace AnyplaceUSB
 
             }
             
-            Name = str2;
+            Name = DevName;
             return true;
         }
     }
