@@ -213,7 +213,7 @@ namespace AnyplaceUSB
                     if (P.InstanceID.Contains(serial))
                     {
                         List<USBClass.DeviceProperties> properties = new List<USBClass.DeviceProperties>();
-                        USBClass.GetUSBDevice(uint.Parse("05E3", System.Globalization.NumberStyles.AllowHexSpecifier), uint.Parse("0610", System.Globalization.NumberStyles.AllowHexSpecifier), ref properties, false, null);
+                        USBClass.GetUSBDevice(0x05E3, 0x0610, ref properties, false, null);
 
                         foreach (USBClass.DeviceProperties p in properties)
                         {
@@ -238,10 +238,10 @@ namespace AnyplaceUSB
         public void ADD30HUB()
         {
             List<USBClass.DeviceProperties> HUB30 = new List<USBClass.DeviceProperties>();
-            USBClass.GetUSBDevice(uint.Parse("05E3", System.Globalization.NumberStyles.AllowHexSpecifier), uint.Parse("0617", System.Globalization.NumberStyles.AllowHexSpecifier), ref HUB30, false, null);
+            USBClass.GetUSBDevice(0x05E3, 0x0617, ref HUB30, false, null);
 
             List<USBClass.DeviceProperties> HUB30Att = new List<USBClass.DeviceProperties>();
-            USBClass.GetUSBDevice(uint.Parse("05E3", System.Globalization.NumberStyles.AllowHexSpecifier), uint.Parse("0620", System.Globalization.NumberStyles.AllowHexSpecifier), ref HUB30Att, false, null);
+            USBClass.GetUSBDevice(0x05E3, 0x0620, ref HUB30Att, false, null);
 
             HUB30.AddRange(HUB30Att);
             foreach (USBClass.DeviceProperties P in HUB30)

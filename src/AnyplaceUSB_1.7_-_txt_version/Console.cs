@@ -937,8 +937,7 @@ namespace AnyplaceUSB
                     if (d.InstanceID.Contains(serial))
                     {
                         List<USBClass.DeviceProperties> properties = new List<USBClass.DeviceProperties>();
-                        USBClass.GetUSBDevice(uint.Parse("05E3", System.Globalization.NumberStyles.AllowHexSpecifier),
-                            uint.Parse("0610", System.Globalization.NumberStyles.AllowHexSpecifier), ref properties);
+                        USBClass.GetUSBDevice(0x05E3, 0x0610, ref properties);
                         foreach (USBClass.DeviceProperties d2 in properties)
                         {
                             if (d2.DevicePath == string.Empty && d2.DeviceLocation == string.Empty && d2.DevicePhysicalObjectName == string.Empty)
@@ -966,11 +965,9 @@ namespace AnyplaceUSB
         {
             List<USBClass.DeviceProperties> HUB30 = new List<USBClass.DeviceProperties>();
 
-            USBClass.GetUSBDevice(uint.Parse("05E3", System.Globalization.NumberStyles.AllowHexSpecifier),
-                uint.Parse("0617", System.Globalization.NumberStyles.AllowHexSpecifier), ref HUB30);
+            USBClass.GetUSBDevice(0x05E3, 0x0617, ref HUB30);
             List<USBClass.DeviceProperties> HUB30Att = new List<USBClass.DeviceProperties>();
-            USBClass.GetUSBDevice(uint.Parse("05E3", System.Globalization.NumberStyles.AllowHexSpecifier),
-                uint.Parse("0620", System.Globalization.NumberStyles.AllowHexSpecifier), ref HUB30Att);
+            USBClass.GetUSBDevice(0x05E3, 0x0620, ref HUB30Att);
             HUB30.AddRange(HUB30Att);
             foreach (USBClass.DeviceProperties d in HUB30)
             {
