@@ -1033,9 +1033,9 @@ namespace AnyplaceUSB
                         {
                             if (u2ec.ServerUsbDevIsShared(HandleServer, (IntPtr)parentNode.Tag))
                             {
-                                HUBDeivce kk = DetectDevice[lIndex];
-                                kk.SharedDEV++;
-                                DetectDevice[lIndex] = kk;
+                                HUBDeivce H = DetectDevice[lIndex];
+                                H.SharedDEV++;
+                                DetectDevice[lIndex] = H;
                             }
 
                             ListViewItem LViewTreeNode = new ListViewItem()
@@ -1579,12 +1579,12 @@ namespace AnyplaceUSB
 
             if (RemotePasswardNeeded)
             {
-                Form_CliPASS PASSTY = new Form_CliPASS();
-                PASSTY.ShowDialog();
-                if (PASSTY.DialogResult == DialogResult.OK)
+                Form_CliPASS F_CliPASS = new Form_CliPASS();
+                F_CliPASS.ShowDialog();
+                if (F_CliPASS.DialogResult == DialogResult.OK)
                 {
 
-                    PASS = PASSTY.Passwod;
+                    PASS = F_CliPASS.Passwod;
                 }
                 else
                 {
