@@ -1195,7 +1195,7 @@ namespace AnyplaceUSB
             int status;
             NetAddr = NetSettings.ToString();
             DevName += " / ";
-            if (!NetSettings.ToString().Contains("RDP") && !NetAddr.Contains(':'))
+            if (!NetAddr.Contains("RDP") && !NetAddr.Contains(':'))
             {
                 DevName += "callback:";
             }
